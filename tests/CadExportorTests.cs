@@ -15,9 +15,13 @@ public class CadExportorTests
     private const string LineAid = "AID LINE E0.00N0.00U0.00 TO E12.50N1.00U2.00 LINESTYLE DOTTED";
     private static readonly Line mLine = new Line(new Point3d(0, 0, 0), new Point3d(12.5, 1, 2));
 
-    private static string[] export(params ObjectId[] picked)
+    public CadExportorTests()
     {
         Directory.CreateDirectory("d:");
+    }
+
+    private static string[] export(params ObjectId[] picked)
+    {
         Application.DocumentManager.MdiActiveDocument = new Document();
         Application.DocumentManager.MdiActiveDocument.Editor.SetImpliedSelection(picked);
         new CadExportor().export();
@@ -47,7 +51,6 @@ public class CadExportorTests
     [Fact]
     public void writesNothingForAnEmptySelection()
     {
-        Directory.CreateDirectory("d:");
         File.WriteAllText("d:/cad2pdms.txt", "earlier");
         Assert.Equal(new[] { "earlier" }, export());
     }
