@@ -1,10 +1,6 @@
 // Plays AutoCAD's part for the cad2pdms plug-in: reads a drawing from standard input, makes it the
 // active document with its entities picked in input order, and runs the command named by args[0].
-using System;
-using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
-using System.Linq;
 using System.Reflection;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
@@ -40,8 +36,7 @@ for (string text; (text = Console.ReadLine()) != null;)
 
 string name = args.FirstOrDefault() ?? "";
 MethodInfo command = typeof(cad2pdms.CadExportor).Assembly.GetTypes().SelectMany(type => type.GetMethods())
-    .FirstOrDefault(method => name.Equals(method.GetCustomAttribute<CommandMethodAttribute>()?.GlobalName,
-        StringComparison.OrdinalIgnoreCase));
+    .FirstOrDefault(method => method.GetCustomAttribute<CommandMethodAttribute>()?.GlobalName == name);
 if (command == null)
 {
     Console.WriteLine($"Unknown command \"{name}\".");

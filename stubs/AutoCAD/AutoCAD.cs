@@ -32,7 +32,6 @@ namespace Autodesk.AutoCAD.ApplicationServices
 
     public class DocumentCollection
     {
-        // Set by the host: the document that a command works on.
         public Document MdiActiveDocument { get; set; }
     }
 
@@ -55,9 +54,7 @@ namespace Autodesk.AutoCAD.EditorInput
     {
         private ObjectId[] mPicked = [];
 
-        /// <summary>
-        /// The host picks the objects, in order, that the next selection prompt answers with.
-        /// </summary>
+        // The host picks the objects, in order, that the next selection prompt answers with.
         public void SetImpliedSelection(ObjectId[] selectedObjects)
         {
             this.mPicked = selectedObjects;
@@ -110,7 +107,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         public DBObject GetObject(ObjectId id, OpenMode mode)
         {
-            return id.mObject ?? throw new InvalidOperationException("The object id is null.");
+            return id.mObject ?? throw new InvalidOperationException();
         }
 
         // Objects live in memory only: there is nothing to write back or to undo.
