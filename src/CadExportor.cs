@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
+using System.Globalization;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.ApplicationServices;
@@ -14,6 +15,7 @@ namespace cad2pdms
     public class CadExportor
     {
         private List<string> mAidObjects;
+        private static readonly CultureInfo mCulture = CultureInfo.InvariantCulture;
 
         [Autodesk.AutoCAD.Runtime.CommandMethod("cad2pdms")]
         public void export()
@@ -85,12 +87,12 @@ namespace cad2pdms
         {
             Point3d start = theLine.StartPoint;
             Point3d end = theLine.EndPoint;
-            // Format "F" uses the current culture's decimal separator and its default digits,
+            // With the invariant culture PDMS gets '.' decimals; format "F" gives its default digits,
             // while arcs use "0.##", which drops trailing zeros; e.g. 12.5 gives "12.50" here and
             // "12.5" for an arc.
-            string aidObject = "AID LINE E" + start.X.ToString("F") + "N" + start.Y.ToString("F") +
-                "U" + start.Z.ToString("F") + " TO E" + end.X.ToString("F") + "N" + end.Y.ToString("F") +
-                "U" + end.Z.ToString("F") + " LINESTYLE DOTTED";
+            string aidObject = "AID LINE E" + start.X.ToString("F", mCulture) + "N" + start.Y.ToString("F", mCulture) +
+                "U" + start.Z.ToString("F", mCulture) + " TO E" + end.X.ToString("F", mCulture) + "N" + end.Y.ToString("F", mCulture) +
+                "U" + end.Z.ToString("F", mCulture) + " LINESTYLE DOTTED";
             this.mAidObjects.Add(aidObject);
         }
 
@@ -101,10 +103,10 @@ namespace cad2pdms
             // The midpoint is taken at the mean of the start and end parameters, so the THRU point
             // lies on the arc between its ends and fixes which of the two possible arcs is meant.
             Point3d mid = theArc.GetPointAtParameter((theArc.StartParam + theArc.EndParam) / 2);
-            string aidObject = "AID ARC E" + string.Format("{0:0.##}", start.X) + "N" + string.Format("{0:0.##}", start.Y) +
-                "U" + string.Format("{0:0.##}", start.Z) + " TO E" + string.Format("{0:0.##}", end.X) +
-                "N" + string.Format("{0:0.##}", end.Y) + "U" + string.Format("{0:0.##}", end.Z) + " THRU E" +
-                string.Format("{0:0.##}", mid.X) + "N" + string.Format("{0:0.##}", mid.Y) + "U" + string.Format("{0:0.##}", mid.Z);
+            string aidObject = "AID ARC E" + string.Format(mCulture, "{0:0.##}", start.X) + "N" + string.Format(mCulture, "{0:0.##}", start.Y) +
+                "U" + string.Format(mCulture, "{0:0.##}", start.Z) + " TO E" + string.Format(mCulture, "{0:0.##}", end.X) +
+                "N" + string.Format(mCulture, "{0:0.##}", end.Y) + "U" + string.Format(mCulture, "{0:0.##}", end.Z) + " THRU E" +
+                string.Format(mCulture, "{0:0.##}", mid.X) + "N" + string.Format(mCulture, "{0:0.##}", mid.Y) + "U" + string.Format(mCulture, "{0:0.##}", mid.Z);
             this.mAidObjects.Add(aidObject);
         }
 

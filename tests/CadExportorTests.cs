@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
@@ -18,6 +19,8 @@ public class CadExportorTests
     public CadExportorTests()
     {
         Directory.CreateDirectory("d:");
+        // Aids keep '.' decimals in a culture that writes commas.
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
     }
 
     private static string[] export(params ObjectId[] picked)
@@ -31,14 +34,14 @@ public class CadExportorTests
     [Fact]
     public void writesLinesArcsAndPolylineSegmentsInSelectionOrder()
     {
-        Polyline polyline = new Polyline { Elevation = 5 };
+        Polyline polyline = new Polyline { Elevation = 5.5 };
         polyline.AddVertexAt(0, new Point2d(0, 10), 0, 0, 0);
         polyline.AddVertexAt(1, new Point2d(2, 10), 1, 0, 0);
         polyline.AddVertexAt(2, new Point2d(4, 10), 0, 0, 0);
         Arc arc = new Arc(new Point3d(1, 1, 0), 2, 1.5 * Math.PI, 0.5 * Math.PI);
         Assert.Equal(new[] { LineAid, "AID ARC E1N-1U0 TO E1N3U0 THRU E3N1U0",
-            "AID LINE E0.00N10.00U5.00 TO E2.00N10.00U5.00 LINESTYLE DOTTED",
-            "AID ARC E2N10U5 TO E4N10U5 THRU E3N9U5", Alert },
+            "AID LINE E0.00N10.00U5.50 TO E2.00N10.00U5.50 LINESTYLE DOTTED",
+            "AID ARC E2N10U5.5 TO E4N10U5.5 THRU E3N9U5.5", Alert },
             export(mLine.ObjectId, arc.ObjectId, polyline.ObjectId));
     }
 
