@@ -130,6 +130,7 @@ namespace cad2pdms
                 {
                     this.makeArc(arc);
                 }
+                abstractEntity.Dispose();
             }
         }
 

@@ -120,8 +120,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
     }
 
-    public class DBObject
+    public class DBObject : IDisposable
     {
+        public void Dispose()
+        {
+        }
     }
 
     public class Entity : DBObject
