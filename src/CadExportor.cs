@@ -116,11 +116,10 @@ namespace cad2pdms
             // Explode fills the collection with new, non-database entities, one per segment;
             // straight segments come back as lines and bulged ones as arcs.
             thePolyline.Explode(entitySet);
-            foreach (var entity in entitySet)
+            foreach (Entity entity in entitySet)
             {
-                Entity abstractEntity = (Entity)entity;
-                Line line = abstractEntity as Line;
-                Arc arc = abstractEntity as Arc;
+                Line line = entity as Line;
+                Arc arc = entity as Arc;
                 // Any other exploded entity type is skipped without output.
                 if (line != null)
                 {
@@ -130,7 +129,7 @@ namespace cad2pdms
                 {
                     this.makeArc(arc);
                 }
-                abstractEntity.Dispose();
+                entity.Dispose();
             }
         }
 
